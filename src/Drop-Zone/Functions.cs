@@ -1,0 +1,35 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+
+namespace Drop_Zone
+{
+    public static class MyMath
+    {
+        public static float GetAngle(Vector2 source) { return (float)Math.Atan2(source.Y, source.X); }
+        public static Vector2 GetVector(float angle) { return new Vector2((float)Math.Cos(angle), (float)Math.Sin(angle)); }
+        public static int GetRandomInteger(int min, int max) { Random r = new Random(); return r.Next(min, max + 1); }
+        public static double GetRandomDouble() { Random r = new Random(); return r.NextDouble(); }
+    }
+
+    public partial class Game1 : Microsoft.Xna.Framework.Game
+    {
+        void Highscores_Init()
+        {
+            for (int i = 0; i < Score.Length; i++)
+            {
+                if (savegamedata.Score[i].Name != "........")
+                {
+                    Highscores_Display[i] = savegamedata.Score[i].Score.ToString().PadLeft(12, '.');
+                    Highscores_Display[i] = Highscores_Display[i].Remove(0, 6) + "..." + savegamedata.Score[i].Stars.ToString().PadLeft(3, '.');
+                    Highscores_Scale[i] = 0.5f + ((float)savegamedata.Score[i].Name.Length / (float)15) * 0.25f;
+                }
+                else
+                {
+                    Highscores_Display[i] = "000000......000";
+                    Highscores_Scale[i] = 0.5f;
+                }
+            }
+        }
+    }
+}

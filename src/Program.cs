@@ -1,0 +1,13 @@
+namespace Drop_Zone
+{
+#if WINDOWS || XBOX
+    static class Program
+    {
+        static void Main(string[] args)
+        {
+            using (Game1 game = new Game1())
+            { game.Run(); }
+        }
+    }
+#endif
+}
