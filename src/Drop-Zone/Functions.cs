@@ -4,14 +4,6 @@ using Microsoft.Xna.Framework;
 
 namespace Drop_Zone
 {
-    public static class MyMath
-    {
-        public static float GetAngle(Vector2 source) { return (float)Math.Atan2(source.Y, source.X); }
-        public static Vector2 GetVector(float angle) { return new Vector2((float)Math.Cos(angle), (float)Math.Sin(angle)); }
-        public static int GetRandomInteger(int min, int max) { Random r = new Random(); return r.Next(min, max + 1); }
-        public static double GetRandomDouble() { Random r = new Random(); return r.NextDouble(); }
-    }
-
     public partial class Game1 : Microsoft.Xna.Framework.Game
     {
         void Highscores_Init()

@@ -224,7 +224,7 @@ namespace Drop_Zone
         protected override void Draw(GameTime gameTime)
         {
             GraphicsDevice.Clear(Color.Black);
-            spriteBatch.Begin();
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             if (State == state.Load) spriteBatch.DrawString(Font, "LOADING", new Vector2(640, 360), Color.White, 0, new Vector2(Font.MeasureString("LOADING").X / 2, Font.MeasureString("0").Y / 2), 0.75f, SpriteEffects.None, 0);
             else if (State == state.Title)
@@ -277,7 +277,7 @@ namespace Drop_Zone
                 if (Game_Over)
                 {
                     spriteBatch.Draw(image_light, new Vector2(640, 360), null, Color.Lerp(new Color(255, 255, 255, 0), Color.White, Game_Over_Counter / 120), 0, new Vector2(image_light.Width / 2, image_light.Height / 2), 1, SpriteEffects.None, 0);
-                    spriteBatch.DrawString(Font_Large, "GAME OVER", new Vector2(640, 360), new Color(0, 0, 0, (byte)MathHelper.Lerp(0, 255, Game_Over_Counter / 120)), 0, new Vector2(Font_Large.MeasureString("GAME OVER").X / 2, Font.MeasureString("0").Y / 2), MathHelper.Lerp(2, 0.75f, Game_Over_Counter / 120), SpriteEffects.None, 0);
+                    spriteBatch.DrawString(Font_Large, "GAME OVER", new Vector2(640, 360), new Color(0, 0, 0, (int)MathHelper.Lerp(0, 255, Game_Over_Counter / 120)), 0, new Vector2(Font_Large.MeasureString("GAME OVER").X / 2, Font.MeasureString("0").Y / 2), MathHelper.Lerp(2, 0.75f, Game_Over_Counter / 120), SpriteEffects.None, 0);
                 }
 
                 if (!Game_Over)
@@ -338,7 +338,7 @@ namespace Drop_Zone
             }
 
             FadeScreen();
-            if (Fade > 0) spriteBatch.Draw(image_box, new Rectangle(0, 0, 1280, 720), new Color(0, 0, 0, (byte)Fade));
+            if (Fade > 0) spriteBatch.Draw(image_box, new Rectangle(0, 0, 1280, 720), new Color(0, 0, 0, Fade));
 
             spriteBatch.End();
             base.Draw(gameTime);
@@ -1212,7 +1212,7 @@ namespace Drop_Zone
         {
             for (int i = 0; i < Parachute.Count; i++)
             {
-                spriteBatch.Draw(image_parachute, Parachute[i].Position, null, Color.Lerp(Parachute[i].Colour, new Color(Parachute[i].Colour.R, Parachute[i].Colour.G, Parachute[i].Colour.B, 0), Parachute[i].Counter / Parachute[i].Counter_Max), 0, new Vector2(image_parachute.Width / 2, image_parachute.Height / 2), MathHelper.Lerp(1, 1.5f, Parachute[i].Counter / Parachute[i].Counter_Max), SpriteEffects.None, 0);
+                spriteBatch.Draw(image_parachute, Parachute[i].Position, null, Color.Lerp(Parachute[i].Colour, new Color(Parachute[i].Colour.R, Parachute[i].Colour.G, Parachute[i].Colour.B, (byte)0), Parachute[i].Counter / Parachute[i].Counter_Max), 0, new Vector2(image_parachute.Width / 2, image_parachute.Height / 2), MathHelper.Lerp(1, 1.5f, Parachute[i].Counter / Parachute[i].Counter_Max), SpriteEffects.None, 0);
             }
         }
 
@@ -1255,7 +1255,7 @@ namespace Drop_Zone
         {
             for (int i = 0; i < Smoke.Count; i++)
             {
-                if (Smoke[i].Image == image_smoke) spriteBatch.Draw(Smoke[i].Image, Smoke[i].Position, null, Color.Lerp(Color.Black, Color.TransparentWhite, Smoke[i].Counter / Smoke[i].Counter_Max), MathHelper.ToRadians(Smoke[i].Rotation), new Vector2(Smoke[i].Image.Width / 2, Smoke[i].Image.Height / 2), MathHelper.Lerp(1, 6, Smoke[i].Counter / Smoke[i].Counter_Max), SpriteEffects.None, 0);
+                if (Smoke[i].Image == image_smoke) spriteBatch.Draw(Smoke[i].Image, Smoke[i].Position, null, Color.Lerp(Color.Black, new Color(255, 255, 255, 0), Smoke[i].Counter / Smoke[i].Counter_Max), MathHelper.ToRadians(Smoke[i].Rotation), new Vector2(Smoke[i].Image.Width / 2, Smoke[i].Image.Height / 2), MathHelper.Lerp(1, 6, Smoke[i].Counter / Smoke[i].Counter_Max), SpriteEffects.None, 0);
                 else spriteBatch.Draw(Smoke[i].Image, Smoke[i].Position, null, Color.Lerp(Color.Yellow, new Color(255, 0, 0, 0), Smoke[i].Counter / Smoke[i].Counter_Max), MathHelper.ToRadians(MyMath.GetRandomInteger(0, 359)), new Vector2(Smoke[i].Image.Width / 2, Smoke[i].Image.Height / 2), MathHelper.Lerp(1, 3, Smoke[i].Counter / Smoke[i].Counter_Max), SpriteEffects.None, 0);
             }
         }
