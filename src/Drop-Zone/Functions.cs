@@ -10,11 +10,11 @@ namespace Drop_Zone
         {
             for (int i = 0; i < Score.Length; i++)
             {
-                if (savegamedata.Score[i].Name != "........")
+                if (Score[i].Name != "........")
                 {
-                    Highscores_Display[i] = savegamedata.Score[i].Score.ToString().PadLeft(12, '.');
-                    Highscores_Display[i] = Highscores_Display[i].Remove(0, 6) + "..." + savegamedata.Score[i].Stars.ToString().PadLeft(3, '.');
-                    Highscores_Scale[i] = 0.5f + ((float)savegamedata.Score[i].Name.Length / (float)15) * 0.25f;
+                    Highscores_Display[i] = Score[i].Score.ToString().PadLeft(12, '.');
+                    Highscores_Display[i] = Highscores_Display[i].Remove(0, 6) + "..." + Score[i].Stars.ToString().PadLeft(3, '.');
+                    Highscores_Scale[i] = 0.5f + ((float)Score[i].Name.Length / (float)15) * 0.25f;
                 }
                 else
                 {

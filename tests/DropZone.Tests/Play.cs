@@ -25,11 +25,12 @@ namespace DropZone.Tests
         static IntPtr Joystick;
         static int Device = -1;
 
+        // Attaches the pad the first time; every time, lets go of all its buttons, sticks and triggers.
         public static void Attach()
         {
-            if (Device >= 0) return;
-            Device = SDL_JoystickAttachVirtual(1, 6, 15, 0);
-            Joystick = SDL_JoystickOpen(Device);
+            if (Device < 0) Joystick = SDL_JoystickOpen(Device = SDL_JoystickAttachVirtual(1, 6, 15, 0));
+            for (int i = 0; i < 15; i++) Button(i, false);
+            for (int i = 0; i < 6; i++) Axis(i, i < 4 ? (short)0 : short.MinValue);
         }
 
         public static void Detach()
@@ -134,6 +135,13 @@ namespace DropZone.Tests
             foreach (Func<bool> step in To_Menu(game)) yield return step;
             yield return Pad.Tap(Pad.A);
             yield return () => game.At(state.Playing);
+            game.Set("Dispatch_Timer_Max", 1000000);
+        }
+
+        // A man dropped just above the ground at x, who lands safely and walks to the cannon.
+        public static void Drop_Man(this Game1 game, float x)
+        {
+            game.Call("Man_Create", new Vector2(x, 600));
         }
     }
 }
