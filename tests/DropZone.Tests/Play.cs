@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Threading;
+using System.Threading.Tasks;
 using Drop_Zone;
 using Microsoft.Xna.Framework;
 
@@ -80,20 +83,46 @@ namespace DropZone.Tests
 
     static class Play
     {
-        // A new game whose storage device is a fresh folder; the game is never disposed (PORTING.md).
+        // Every game is made and run on this one thread, and kept: none is disposed or collected (PORTING.md).
+        static readonly BlockingCollection<Task> Work = new BlockingCollection<Task>();
+        static readonly List<Game1> Games = new List<Game1>();
+
+        static Play()
+        {
+            Thread thread = new Thread(() => { foreach (Task task in Work.GetConsumingEnumerable()) task.RunSynchronously(); });
+            thread.IsBackground = true;
+            thread.Start();
+        }
+
+        static Game1 On_Game_Thread(Func<Game1> work)
+        {
+            Task<Game1> task = new Task<Game1>(work);
+            Work.Add(task);
+            return task.GetAwaiter().GetResult();
+        }
+
+        // A new game whose storage device is a fresh folder.
         public static Game1 New_Game()
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory("dropzone").FullName);
-            Game1 game = new Game1();
-            game.IsFixedTimeStep = false;
-            Pad.Attach();
-            return game;
+            return On_Game_Thread(() =>
+            {
+                Game1 game = new Game1();
+                game.IsFixedTimeStep = false;
+                Games.Add(game);
+                Pad.Attach();
+                return game;
+            });
         }
 
         public static void Run(Game1 game, IEnumerable<Func<bool>> script)
         {
-            game.Components.Add(new Driver(game, script));
-            game.Run();
+            On_Game_Thread(() =>
+            {
+                game.Components.Add(new Driver(game, script));
+                game.Run();
+                return game;
+            });
         }
 
         public static string Save_File
