@@ -18,17 +18,19 @@ namespace DropZone.Tests
             target.Position = new Vector2(640, 150);
             target.Speed = 0;
 
-            foreach (short stick in new short[] { 32767, -32768, 32767 })
+            short[] sticks = { 32767, -32768, 32767 };
+            float[] goals = { 80, -80, 0 };
+            for (int i = 0; i < goals.Length; i++)
             {
-                Pad.Axis(Pad.Left_X, stick);
-                float goal = stick > 0 && angles.Count > 0 ? 0 : Math.Sign(stick) * 80;
+                float goal = goals[i];
+                Pad.Axis(Pad.Left_X, sticks[i]);
                 yield return () =>
                 {
                     angles.Add(gun.Final_Angle);
                     return gun.Final_Angle == goal && Math.Abs(gun.Angle) >= Math.Abs(goal);
                 };
-                if (goal == 0) Pad.Axis(Pad.Left_X, 0);
             }
+            Pad.Axis(Pad.Left_X, 0);
             yield return () => gun.Angle < 20 && gun.Angle > -20;
 
             Pad.Axis(Pad.Right_Trigger, 32767);
@@ -138,7 +140,7 @@ namespace DropZone.Tests
             Play.Run(game, Trial(game, messages));
 
             Assert.Equal(2, messages.Count);
-            Assert.All(messages, text => Assert.StartsWith("A signed in gamer profile is required to unlock the full game...".TrimEnd('.'), text));
+            Assert.All(messages, text => Assert.StartsWith("A signed in gamer profile is required to unlock the full game", text));
             Assert.False(game.Get<bool>("Press_Start"));
         }
 
