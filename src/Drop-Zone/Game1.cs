@@ -1489,7 +1489,7 @@ namespace Drop_Zone
 
             Cannon.Score += value;
             string temp_string = Cannon.Score.ToString();
-            int r = temp_string.Length;
+            int r = Math.Min(temp_string.Length, 5);
             Cannon.Score_Display = "00000";
             Cannon.Score_Display = Cannon.Score_Display.Remove(Cannon.Score_Display.Length - r, r);
             Cannon.Score_Display += temp_string;

@@ -12,6 +12,7 @@ namespace DropZone.Tests
         {
             foreach (Func<bool> step in Play.To_Level(game)) yield return step;
             cannon gun = game.Get<cannon>("Cannon");
+            gun.Score = 99950;
             game.Get<level_stats>("Level_Stats").Drop_Frequency = 1000000;
             game.Call("Helicopter_Create");
             helicopter target = game.Get<List<helicopter>>("Helicopter")[0];
@@ -50,7 +51,8 @@ namespace DropZone.Tests
             Assert.All(angles, angle => Assert.True(angle % 20 == 0 && angle >= -80 && angle <= 80, angle.ToString()));
             Assert.Contains(80f, angles);
             Assert.Contains(-80f, angles);
-            Assert.Equal(100, game.Get<cannon>("Cannon").Score);
+            Assert.Equal(100050, game.Get<cannon>("Cannon").Score);
+            Assert.Equal("100050", game.Get<cannon>("Cannon").Score_Display);
             Assert.Empty(game.Get<List<helicopter>>("Helicopter"));
         }
 
