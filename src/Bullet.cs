@@ -27,9 +27,7 @@ namespace Drop_Zone
 
         public static Vector2 GetVector(float Angle)
         {
-            Vector2 Result;
-            Result = new Vector2((float)(Math.Sin(Angle)), (float)(-Math.Cos(Angle)));
-            return Result;
+            return new Vector2((float)(Math.Sin(Angle)), (float)(-Math.Cos(Angle)));
         }
 
         public static Vector2 PointTo(Vector2 Source, Vector2 Target)

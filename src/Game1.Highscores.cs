@@ -14,7 +14,7 @@ namespace Drop_Zone
                 {
                     Highscores_Display[i] = Score[i].Score.ToString().PadLeft(12, '.');
                     Highscores_Display[i] = Highscores_Display[i].Remove(0, 6) + "..." + Score[i].Stars.ToString().PadLeft(3, '.');
-                    Highscores_Scale[i] = 0.5f + ((float)Score[i].Name.Length / (float)15) * 0.25f;
+                    Highscores_Scale[i] = 0.5f + ((float)Score[i].Name.Length / 15) * 0.25f;
                 }
                 else
                 {

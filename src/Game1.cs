@@ -59,7 +59,7 @@ namespace Drop_Zone
         int Track;
         List<string> Playlist;
 
-        int Primary_Pad = new int() { };
+        int Primary_Pad;
 
         score[] Score = new score[10];
         string[] Highscores_Display = new string[10];
@@ -598,7 +598,7 @@ namespace Drop_Zone
             if (Cannon.Cool_Down > 0) Cannon.Cool_Down--;
             if ((Control.Triggers.Left > 0 || Control.Triggers.Right > 0) && Cannon.Cool_Down == 0)
             {
-                Bullet_Create(new Vector2(640, 610) + MyMath.GetVector(MathHelper.ToRadians(Cannon.Final_Angle)) * ((float)image_cannon_turret.Height), MyMath.GetVector(MathHelper.ToRadians(Cannon.Final_Angle)));
+                Bullet_Create(new Vector2(640, 610) + MyMath.GetVector(MathHelper.ToRadians(Cannon.Final_Angle)) * image_cannon_turret.Height, MyMath.GetVector(MathHelper.ToRadians(Cannon.Final_Angle)));
                 if (Cannon.Hell_Counter == 0) Cannon.Cool_Down = 8;
                 else Cannon.Cool_Down = 4;
                 MySoundBank.PlayCue("gun");
