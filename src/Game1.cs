@@ -1016,7 +1016,7 @@ namespace Drop_Zone
                         }
                     }
                 }
-                else Man_Attack(i);
+                else Man_Attack(ref i);
             }
         }
 
@@ -1036,7 +1036,7 @@ namespace Drop_Zone
         }
 
 
-        void Man_Attack(int m)
+        void Man_Attack(ref int m)
         {
             if (!Man[m].Is_Escaping)
             {
@@ -1055,7 +1055,11 @@ namespace Drop_Zone
                 if (Man[m].Position.X < 640) Man[m].Position.X -= 1;
                 else Man[m].Position.X += 1;
 
-                if (Man[m].Position.X < 0 - image_man.Width || Man[m].Position.X > 1280 + image_man.Width) Man.RemoveAt(m);
+                if (Man[m].Position.X < 0 - image_man.Width || Man[m].Position.X > 1280 + image_man.Width)
+                {
+                    Man.RemoveAt(m);
+                    m--;
+                }
             }
         }
 

@@ -79,6 +79,32 @@ namespace DropZone.Tests
         }
 
         [Fact]
+        public void Man_Escaping_Off_The_Screen_Does_Not_Hold_Back_The_Next_Man()
+        {
+            Game1 game = Play.New_Game();
+            List<float> heights = new List<float>();
+            Play.Run(game, Escape(game, heights));
+
+            Assert.Single(game.Get<List<man>>("Man"));
+            Assert.True(heights[1] > heights[0], string.Join(" ", heights));
+        }
+
+        static IEnumerable<Func<bool>> Escape(Game1 game, List<float> heights)
+        {
+            foreach (Func<bool> step in Play.To_Level(game)) yield return step;
+            game.Drop_Man(200);
+            game.Drop_Man(400);
+            List<man> men = game.Get<List<man>>("Man");
+            men[0].Has_Landed = true;
+            men[0].Is_Escaping = true;
+            men[0].Position.X = -100;
+            man next = men[1];
+            heights.Add(next.Position.Y);
+            yield return null;
+            heights.Add(next.Position.Y);
+        }
+
+        [Fact]
         public void Thousand_Points_Make_Hell_Mode_Ready_And_A_Level_Ends_With_A_Star()
         {
             Game1 game = Play.New_Game();
