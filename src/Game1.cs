@@ -1697,7 +1697,10 @@ namespace Drop_Zone
                                 filestream.Close();
                                 new_container.Dispose();
                             }
-                            catch { }
+                            catch
+                            {
+                                Error_Call(Primary_Pad, "SAVE FAILED", "The SAVE file could not be written to the Storage Device.  Your highscores have not been saved.", new List<string>() { "Ok" }, MessageBoxIcon.Alert);
+                            }
                         }
                     }
                 }

@@ -46,5 +46,26 @@ namespace DropZone.Tests
             Assert.Equal(files[0], File.ReadAllBytes(Play.Save_File));
             Assert.Equal("........", game.Get<score[]>("Score")[9].Name);
         }
+
+        [Fact]
+        public void Highscore_That_Cannot_Be_Saved_Tells_The_Player()
+        {
+            Game1 game = Play.New_Game();
+            Play.Run(game, Unwritable_Save(game));
+
+            Assert.Equal("SAVE FAILED", game.Get<error>("Error").Title);
+        }
+
+        // The save file stands in a folder of the same name by the time the game is over, so it can't be written.
+        static IEnumerable<Func<bool>> Unwritable_Save(Game1 game)
+        {
+            foreach (Func<bool> step in Game_Over(game, 1234, state.Highscores, new List<byte[]>()))
+            {
+                yield return step;
+                if (!game.Get<bool>("Game_Over") || Directory.Exists(Play.Save_File)) continue;
+                File.Delete(Play.Save_File);
+                Directory.CreateDirectory(Play.Save_File);
+            }
+        }
     }
 }
