@@ -670,7 +670,7 @@ namespace Drop_Zone
                     {
                         try
                         {
-                            if (Gamer.SignedInGamers[(PlayerIndex)Primary_Pad] == null) Keyboard_Result = Guide.BeginShowKeyboardInput((PlayerIndex)Primary_Pad, "NEW HIGHSCORE!", "Enter Name", "Player " + Primary_Pad.ToString(), null, null);
+                            if (Gamer.SignedInGamers[(PlayerIndex)Primary_Pad] == null) Keyboard_Result = Guide.BeginShowKeyboardInput((PlayerIndex)Primary_Pad, "NEW HIGHSCORE!", "Enter Name", "Player " + (Primary_Pad + 1).ToString(), null, null);
                             else Keyboard_Result = Guide.BeginShowKeyboardInput((PlayerIndex)Primary_Pad, "NEW HIGHSCORE!", "Enter Name", Gamer.SignedInGamers[(PlayerIndex)Primary_Pad].Gamertag, null, null);
                         }
                         catch
@@ -685,7 +685,7 @@ namespace Drop_Zone
                             string temp_string = Guide.EndShowKeyboardInput(Keyboard_Result);
                             if (temp_string == null)
                             {
-                                if (Gamer.SignedInGamers[(PlayerIndex)Primary_Pad] == null) temp_string = "Player " + Primary_Pad.ToString();
+                                if (Gamer.SignedInGamers[(PlayerIndex)Primary_Pad] == null) temp_string = "Player " + (Primary_Pad + 1).ToString();
                                 else temp_string = Gamer.SignedInGamers[(PlayerIndex)Primary_Pad].Gamertag;
                             }
                             if (temp_string.Length > 15) temp_string = temp_string.Remove(15, temp_string.Length - 15);
